@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace codeexternalparserreplay
 {
     /// <summary>
-    /// Parses name=value arguments. Source and external parser are required; the rest are optional.
+    /// Parses name=value arguments. Source, result and external parser are required; the rest are
+    /// optional.
     /// </summary>
     class UserOptions
     {
@@ -41,8 +42,8 @@ namespace codeexternalparserreplay
 
         internal bool HasError()
         {
-            // Result path is not checked here, so a missing --result reaches the executor as null.
-            return mIsError || mSourcesPath == null || mExternalParser == null;
+            return mIsError || mSourcesPath == null || mResultsPath == null ||
+                mExternalParser == null;
         }
 
         UserOptions(string[] args)

@@ -175,8 +175,7 @@ namespace Codice.Client.Common
 
         /// <summary>
         /// Exact 2- and 3-byte files are handled first because the later checks read up to index 3
-        /// and would overflow. A 3-byte file matching neither falls through to the UTF-32 check,
-        /// which reads data[3] and throws.
+        /// and would overflow.
         /// </summary>
         static string GetEncodingFromBOM(byte[] data)
         {
@@ -192,15 +191,16 @@ namespace Codice.Client.Common
 
                 if (IsUtf16LittleEndianBOM(data))
                     return TEXT_ENCODING_UTF16_LITTLE_ENDIAN;
+
+                return TEXT_ENCODING_NONE;
             }
 
             if (data.Length == 3)
             {
-                if (IsUtf7BOM(data))
-                    return TEXT_ENCODING_UTF7;
-
                 if (IsUtf8BOM(data))
                     return TEXT_ENCODING_UTF8_WITH_BOM;
+
+                return TEXT_ENCODING_NONE;
             }
 
             // UTF-32 LE is tested before UTF-16 LE because its BOM begins with the UTF-16 LE BOM.

@@ -16,8 +16,8 @@ namespace Codice.Client.Common
 
             foreach (EncodingInfo info in Encoding.GetEncodings())
             {
-                // This compares the short name with the UTF-32 display name.
-                if (info.Name.Equals(Encoding.UTF32.EncodingName))
+                // UTF-32 is left out, as EncodingManager.GetEncodingFromType refuses it.
+                if (info.DisplayName.Equals(Encoding.UTF32.EncodingName))
                     continue;
 
                 usercodeInfoList.Add(new EncodingUserInfo(info));

@@ -1,0 +1,7 @@
+namespace Codice.Tree
+{
+    public enum Language
+    {
+        Code
+    }
+}
