@@ -47,17 +47,21 @@ namespace codeexternalparserreplay
         }
 
         /// <summary>
-        /// The parser is disposed only when DoParser returns normally; an exception escaping the
-        /// walk skips the dispose call.
+        /// The parser is disposed also when an exception escapes the walk.
         /// </summary>
         public void Parser()
         {
             IParser parser = ParserUtils.InitParser(
                 Codice.Tree.Language.Code, mRunnerInfo);
 
-            DoParser(parser);
-
-            ParserUtils.DisposeParser(parser);
+            try
+            {
+                DoParser(parser);
+            }
+            finally
+            {
+                ParserUtils.DisposeParser(parser);
+            }
         }
 
         /// <summary>
@@ -105,7 +109,7 @@ namespace codeexternalparserreplay
                     catch (Exception ex)
                     {
                         string errorMessage = string.Format(
-                            "FilePath: {0} - parse: ERROR", GetPathForFormat(file));
+                            "FilePath: {0} - parse: ERROR", file);
 
                         mReplayLog.Error(errorMessage);
                         mReportBugLog.Error(errorMessage);
@@ -127,13 +131,13 @@ namespace codeexternalparserreplay
                         // when only errors are configured.
                         mReplayLog.ErrorFormat(
                             "FilePath: {0} - parse: OK - result: OK",
-                            GetPathForFormat(file));
+                            file);
                         continue;
                     }
 
                     mReplayLog.ErrorFormat(
                         "FilePath: {0} - parse: OK - result: ERROR",
-                        GetPathForFormat(file));
+                        file);
 
                     // Only mismatching trees are saved; parse failures leave nothing in the result
                     // folder.
@@ -200,7 +204,15 @@ namespace codeexternalparserreplay
 
                 mReplayLog.WarnFormat(
                     "WARNING: Path: \"{0}\" too long, directory not checked",
-                    GetPathForFormat(folder));
+                    folder);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                mParseStats.NumNotChecked++;
+
+                mReplayLog.WarnFormat(
+                    "WARNING: Path: \"{0}\" access denied, directory not checked",
+                    folder);
             }
         }
 
@@ -226,15 +238,19 @@ namespace codeexternalparserreplay
 
                 mReplayLog.WarnFormat(
                     "WARNING: Path: \"{0}\" too long, directory not checked",
-                    GetPathForFormat(folder));
+                    folder);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // Already counted and warned of when its subfolders were listed.
             }
 
             return files;
         }
 
         /// <summary>
-        /// Braces are doubled because the path is later used as a log format string, where a lone
-        /// brace would throw a FormatException.
+        /// Braces are doubled for a path that is used as a log format string, where a lone brace
+        /// would throw a FormatException. A path given as a format argument needs no doubling.
         /// </summary>
         string GetPathForFormat(string filePath)
         {

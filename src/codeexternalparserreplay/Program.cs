@@ -3,7 +3,8 @@ using System;
 namespace codeexternalparserreplay
 {
     /// <summary>
-    /// Console entry point. It parses the options, runs the replay and always exits with code 0.
+    /// Console entry point. It parses the options, runs the replay and exits with code 0, or 1
+    /// when it prints the usage or stops on an error.
     /// </summary>
     class Program
     {
@@ -23,6 +24,8 @@ fileExtensionList:      {-fe | --fileextension}=<fileExt1;fileExt2;...>
 
         static void Main(string[] args)
         {
+            int exitCode = 1;
+
             try
             {
                 UserOptions userOptions = null;
@@ -53,6 +56,8 @@ fileExtensionList:      {-fe | --fileextension}=<fileExt1;fileExt2;...>
                         userOptions.ExternalParser);
 
                 parserReplayer.Parser();
+
+                exitCode = 0;
             }
             catch (Exception ex)
             {
@@ -61,9 +66,7 @@ fileExtensionList:      {-fe | --fileextension}=<fileExt1;fileExt2;...>
             }
             finally
             {
-                // Exit code 0 is returned on every path, including errors, so callers cannot
-                // detect failure from it.
-                Environment.Exit(0);
+                Environment.Exit(exitCode);
             }
         }
 

@@ -55,9 +55,8 @@ namespace codeexternalparserreplay
         {
             foreach (string arg in args)
             {
-                // Any extra '=' in a value makes the pair length differ from 2, so that argument
-                // is rejected as an error.
-                string[] pair = arg.Split(ARG_SPLITTER);
+                // Only the first '=' ends the name, so a value may hold '=' as well.
+                string[] pair = arg.Split(ARG_SPLITTER, 2);
 
                 if (pair.Length != 2)
                 {

@@ -20,6 +20,7 @@ namespace codeexternalparserreplay.Tests
         [InlineData("EF BB BF", "UTF8BOM")]
         [InlineData("41 C3 A9 42", "UTF8")]
         [InlineData("41 42 43 44", "NONE")]
+        [InlineData("41 42 C3", "NONE")]
         [InlineData("2B 2F", "NONE")]
         [InlineData("00 00", "NONE")]
         [InlineData("2B 2F 76", "NONE")]
@@ -30,6 +31,17 @@ namespace codeexternalparserreplay.Tests
             File.WriteAllBytes(file, Convert.FromHexString(hexBytes.Replace(" ", "")));
 
             Assert.Equal(expectedType, EncodingManager.GetEncodingType(file));
+
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void DetectsUTF8WhenASequenceGoesOnPastTheCheckedBytes()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, new string('a', 8191) + "\u00e9", EncodingManager.UTF8WithoutBOM);
+
+            Assert.Equal("UTF8", EncodingManager.GetEncodingType(file));
 
             File.Delete(file);
         }

@@ -62,10 +62,47 @@ namespace codeexternalparserreplay.Tests
         }
 
         [Fact]
+        public void StopsTheParserWhenTheReplayFails()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string source = Path.Combine(root, "src");
+            string result = Path.Combine(root, "result");
+            string parser = Path.Combine(root, "braceparser.py");
+            Directory.CreateDirectory(source);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "braceparser.py"), parser);
+            File.WriteAllText(Path.Combine(source, "comment.br"), "# note\n");
+            // A file stands where the dump's folder must be created.
+            File.WriteAllText(result, string.Empty);
+
+            Assert.ThrowsAny<IOException>(() => new CodeExternalParserReplayerExecutor(
+                source, result, null, "python3", parser).Parser());
+            Assert.False(IsRunning(parser));
+
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
         public void InitParserThrowsWhenTheParserExitsBeforeItIsReady()
         {
             Assert.Throws<Exception>(() => ParserUtils.InitParser(
                 Language.Code, new ParserRunnerInfo(null, "false")));
+        }
+
+        static bool IsRunning(string command)
+        {
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(process, "cmdline")).Contains(command))
+                        return true;
+                }
+                catch (IOException)
+                {
+                }
+            }
+
+            return false;
         }
     }
 }

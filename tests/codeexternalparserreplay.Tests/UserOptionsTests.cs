@@ -21,7 +21,7 @@ namespace codeexternalparserreplay.Tests
         }
 
         [Theory]
-        [InlineData("-s=src", "-r=out", "-ep=a=b")]
+        [InlineData("-s=src", "-r=out", "-ep")]
         [InlineData("-s=src", "-r=out", "-x=parser")]
         [InlineData("-s=src", "-ep=parser", "-fe=*.a")]
         public void HasErrorForAMalformedUnknownOrMissingOption(string a, string b, string c)

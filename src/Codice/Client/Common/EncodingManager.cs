@@ -321,11 +321,13 @@ namespace Codice.Client.Common
             while (index < data.Length)
             {
                 byte currentByte = data[index];
-                // Past the end, lookahead bytes read as 0x00, which fails the continuation check,
-                // so a sequence cut off at the buffer end rejects UTF-8.
-                byte nextByte = (index + 1 >= data.Length) ? (byte)0x00 : data[index + 1];
-                byte nextNextByte = (index + 2 >= data.Length) ? (byte)0x00 : data[index + 2]; 
-                byte lastByte = (index + 3 >= data.Length) ? (byte)0x00 : data[index + 3];
+                // Past the end of a whole file, lookahead bytes read as empty and reject UTF-8. A
+                // full MAX_CHECK_SIZE buffer may cut a sequence that goes on in the file, so there
+                // they read as continuation bytes.
+                byte pastEnd = (data.Length == MAX_CHECK_SIZE) ? BYTE_10xxxxxx : BYTE_EMPTY;
+                byte nextByte = (index + 1 >= data.Length) ? pastEnd : data[index + 1];
+                byte nextNextByte = (index + 2 >= data.Length) ? pastEnd : data[index + 2]; 
+                byte lastByte = (index + 3 >= data.Length) ? pastEnd : data[index + 3];
 
                 if (Is11110xxx(currentByte))
                 {
