@@ -351,7 +351,7 @@ namespace Codice.Client.Common
                     continue;
                 }
 
-                if (Is110xxxx(currentByte))
+                if (Is110xxxxx(currentByte))
                 {
                     // if the 3 bit exists, then must be 1 next bytes: 
                     if (!Is10xxxxxx(nextByte))
@@ -390,7 +390,7 @@ namespace Codice.Client.Common
             return (b & BITS_4_MASK) == BYTE_1110xxxx;
         }
 
-        static bool Is110xxxx(byte b)
+        static bool Is110xxxxx(byte b)
         {
             return (b & BITS_3_MASK) == BYTE_110xxxxx;
         }
