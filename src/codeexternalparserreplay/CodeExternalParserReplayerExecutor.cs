@@ -39,7 +39,7 @@ namespace codeexternalparserreplay
 
             // With no extensions given, every file is matched by the wildcard pattern.
             if (mFileExtensionToParser.Count == 0)
-                mFileExtensionToParser.Add(FILE_EXTENSION_WILCARD);
+                mFileExtensionToParser.Add(FILE_EXTENSION_WILDCARD);
 
             // The stats object is static, so a second executor resets the counters and start time
             // shared with the first.
@@ -360,7 +360,7 @@ namespace codeexternalparserreplay
 
         const int FREQ_PRINTS = 10000;
         const string LOG_FILE = "parsereplay.log.conf";
-        const string FILE_EXTENSION_WILCARD = "*.*";
+        const string FILE_EXTENSION_WILDCARD = "*.*";
         const string ROOT_CHILD_IDENTIFIER = "0";
 
         static ParserStats mParseStats;
