@@ -12,7 +12,7 @@ namespace Codice.Client.Common
     {
         static public List<EncodingUserInfo> GetEncodings()
         {
-            List<EncodingUserInfo> usercodeInfoList = new List<EncodingUserInfo>();
+            List<EncodingUserInfo> encodings = new List<EncodingUserInfo>();
 
             foreach (EncodingInfo info in Encoding.GetEncodings())
             {
@@ -20,10 +20,10 @@ namespace Codice.Client.Common
                 if (info.DisplayName.Equals(Encoding.UTF32.EncodingName))
                     continue;
 
-                usercodeInfoList.Add(new EncodingUserInfo(info));
+                encodings.Add(new EncodingUserInfo(info));
             }
 
-            return usercodeInfoList;
+            return encodings;
         } 
 
         public EncodingUserInfo(EncodingInfo info)
